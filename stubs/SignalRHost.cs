@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Text;
@@ -136,9 +137,13 @@ namespace SayIt.Stubs
                 }
             }
 
-            public Task<INameValueCollection> ReadForm()
+            // Like the OWIN host, reads the body as a form whatever its Content-Type (the .NET client sends none).
+            public async Task<INameValueCollection> ReadForm()
             {
-                return Task.FromResult<INameValueCollection>(new NameValues(request.Form));
+                using (var reader = new StreamReader(request.InputStream))
+                {
+                    return new NameValues(HttpUtility.ParseQueryString(await reader.ReadToEndAsync()));
+                }
             }
         }
 

@@ -43,8 +43,8 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            var users = databaseContext.Friends.Where(m => ((m.User_Id == ((User)Session["User"]).Id && (m.User.First_Name.ToLower().Contains(keyword.ToLower()) || m.User.Last_Name.ToLower().Contains(keyword.ToLower()) || ((m.User.First_Name.ToLower() + " " + m.User.Last_Name.ToLower()).Contains(keyword.ToLower())))) 
-                                                                 || (m.Friend_Id == ((User)Session["User"]).Id && (m.User1.First_Name.ToLower().Contains(keyword.ToLower()) || m.User1.Last_Name.ToLower().Contains(keyword.ToLower()) || ((m.User1.First_Name.ToLower() + " " + m.User1.Last_Name.ToLower()).Contains(keyword.ToLower()))))) && m.Status == "Friends")
+            var users = databaseContext.Friends.Where(m => ((m.User_Id == ((User)Session["User"]).Id && (m.User1.First_Name.ToLower().Contains(keyword.ToLower()) || m.User1.Last_Name.ToLower().Contains(keyword.ToLower()) || ((m.User1.First_Name.ToLower() + " " + m.User1.Last_Name.ToLower()).Contains(keyword.ToLower())))) 
+                                                                 || (m.Friend_Id == ((User)Session["User"]).Id && (m.User.First_Name.ToLower().Contains(keyword.ToLower()) || m.User.Last_Name.ToLower().Contains(keyword.ToLower()) || ((m.User.First_Name.ToLower() + " " + m.User.Last_Name.ToLower()).Contains(keyword.ToLower()))))) && m.Status == "Friends")
                                                                 .Select(m => m).ToList();
             return PartialView("_SearchFriends", users);
         }
