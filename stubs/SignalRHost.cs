@@ -51,7 +51,9 @@ namespace SayIt.Stubs
         public override async Task ProcessRequestAsync(HttpContext context)
         {
             context.Response.BufferOutput = false;
+            // SignalR ends a request and notices a lost client by this token, as the OWIN host's.
             using (var cancel = new CancellationTokenSource())
+            using (new Timer(state => { if (!context.Response.IsClientConnected) cancel.Cancel(); }, null, 5000, 5000))
             {
                 var host = new HostContext(new Request(context.Request, context.User), new Response(context.Response, cancel.Token));
                 var dispatcher = new HubDispatcher(new HubConfiguration());
