@@ -27,7 +27,6 @@ pid $RUN/nginx.pid;
 error_log $RUN/error.log;
 events {}
 http {
-    access_log off;
     client_body_temp_path $RUN/body;
     fastcgi_temp_path $RUN/fastcgi;
     server {
@@ -52,5 +51,4 @@ nginx -c $RUN/nginx.conf -g 'daemon off;' &
 NGINX=$!
 trap 'kill $FASTCGI $NGINX 2>/dev/null; rm -rf $RUN' EXIT
 trap 'exit 0' INT TERM
-echo "SayIt: http://127.0.0.1:$PORT/"
 wait

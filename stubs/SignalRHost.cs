@@ -1,8 +1,5 @@
-// Stand-in for SignalR's System.Web/OWIN host (Microsoft.AspNet.SignalR.SystemWeb
-// and Owin), which NuGet doesn't serve here. The real Microsoft.AspNet.SignalR.Core
-// runs the hub, its transports and /signalr/hubs; this file only hands each
-// request on the route signalr/{*operation} to a new HubDispatcher, wrapping
-// HttpContext in SignalR's IRequest and IResponse as the OWIN host would.
+// Stand-in for SignalR's System.Web/OWIN host, which NuGet doesn't serve here: hands each
+// request on signalr/{*operation} to the real SignalR server, as the OWIN host would.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -22,7 +19,7 @@ using Microsoft.AspNet.SignalR.Infrastructure;
 
 namespace SayIt.Stubs
 {
-    // The route signalr/{*operation}, for incoming requests only: MVC builds no links on it.
+    // For incoming requests only: MVC builds no links on it.
     public class SignalRRoute : Route
     {
         public SignalRRoute() : base("signalr/{*operation}", new SignalRHost())
@@ -35,7 +32,8 @@ namespace SayIt.Stubs
         }
     }
 
-    public class SignalRHost : HttpTaskAsyncHandler, IRouteHandler
+    // The hub reads who is signed in from the session.
+    public class SignalRHost : HttpTaskAsyncHandler, IRouteHandler, System.Web.SessionState.IReadOnlySessionState
     {
         static SignalRHost()
         {
@@ -51,14 +49,14 @@ namespace SayIt.Stubs
         public override async Task ProcessRequestAsync(HttpContext context)
         {
             context.Response.BufferOutput = false;
-            // SignalR ends a request and notices a lost client by this token, as the OWIN host's.
+            // SignalR notices a lost client by this token.
             using (var cancel = new CancellationTokenSource())
             using (new Timer(state => { if (!context.Response.IsClientConnected) cancel.Cancel(); }, null, 5000, 5000))
             {
                 var host = new HostContext(new Request(context.Request, context.User), new Response(context.Response, cancel.Token));
                 var dispatcher = new HubDispatcher(new HubConfiguration());
                 dispatcher.Initialize(GlobalHost.DependencyResolver);
-                // The OWIN host authorizes before processing: that is where the hubs of the request are read.
+                // As the OWIN host: this reads the request's hubs.
                 if (!dispatcher.Authorize(host.Request))
                 {
                     context.Response.StatusCode = 403;
@@ -139,7 +137,7 @@ namespace SayIt.Stubs
                 }
             }
 
-            // Like the OWIN host, reads the body as a form whatever its Content-Type (the .NET client sends none).
+            // Whatever its Content-Type, as the OWIN host (the .NET client sends none).
             public async Task<INameValueCollection> ReadForm()
             {
                 using (var reader = new StreamReader(request.InputStream))

@@ -1,8 +1,5 @@
-// Stand-in for SQL Server, which can't be had here. LINQ to SQL speaks only
-// SQL Server's T-SQL but takes any DbConnection, so this DbConnection and
-// DbCommand pair runs its commands on SQLite (Mono.Data.Sqlite), adapting the
-// three T-SQL forms it emits that SQLite rejects or misreads. Web.config
-// registers SqliteAsSqlServerFactory under system.data/DbProviderFactories.
+// Stand-in for SQL Server, which can't be had here: runs LINQ to SQL's commands on
+// SQLite (Mono.Data.Sqlite), adapting the T-SQL forms that SQLite rejects or misreads.
 using System.Data;
 using System.Data.Common;
 using System.Text.RegularExpressions;
@@ -84,13 +81,6 @@ namespace SayIt.Stubs
         {
             Inner.Rollback();
         }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-                Inner.Dispose();
-            base.Dispose(disposing);
-        }
     }
 
     public class SqliteAsSqlServerCommand : DbCommand
@@ -108,8 +98,6 @@ namespace SayIt.Stubs
         // SELECT TOP (n) ... -> SELECT ... LIMIT n; SCOPE_IDENTITY() -> last_insert_rowid(); string + -> ||
         public static string Adapt(string sql)
         {
-            if (sql == null)
-                return null;
             sql = Regex.Replace(sql, @"^SELECT TOP \((\d+)\) (.*)$", "SELECT $2 LIMIT $1", RegexOptions.Singleline);
             sql = sql.Replace("SELECT CONVERT(Int,SCOPE_IDENTITY()) AS [value]", ";SELECT last_insert_rowid() AS [value]");
             return sql.Replace(" + ", " || ");
@@ -121,11 +109,7 @@ namespace SayIt.Stubs
             set { inner.CommandText = Adapt(value); }
         }
 
-        public override int CommandTimeout
-        {
-            get { return inner.CommandTimeout; }
-            set { inner.CommandTimeout = value; }
-        }
+        public override int CommandTimeout { get; set; }
 
         public override CommandType CommandType
         {
@@ -133,17 +117,8 @@ namespace SayIt.Stubs
             set { inner.CommandType = value; }
         }
 
-        public override bool DesignTimeVisible
-        {
-            get { return inner.DesignTimeVisible; }
-            set { inner.DesignTimeVisible = value; }
-        }
-
-        public override UpdateRowSource UpdatedRowSource
-        {
-            get { return inner.UpdatedRowSource; }
-            set { inner.UpdatedRowSource = value; }
-        }
+        public override bool DesignTimeVisible { get; set; }
+        public override UpdateRowSource UpdatedRowSource { get; set; }
 
         protected override DbConnection DbConnection
         {

@@ -1,5 +1,6 @@
 using SayIt.Models;
 using System.Linq;
+using System.Web.Helpers;
 using System.Web.Mvc;
 
 namespace SayIt.Controllers
@@ -18,8 +19,8 @@ namespace SayIt.Controllers
         public ActionResult SignIn(string email, string password)
         {
             var databaseContext = new DataClassesDataContext();
-            var user = databaseContext.Users.FirstOrDefault(m => m.Email == email && m.Password == password);
-            if (user == null)
+            var user = databaseContext.Users.FirstOrDefault(m => m.Email == email);
+            if (user == null || !Crypto.VerifyHashedPassword(user.Password, password ?? ""))
             {
                 TempData["FailureMessage"] = "Wrong email or password!";
                 return RedirectToAction("Index", "Home");

@@ -30,7 +30,7 @@ namespace SayIt.Controllers
 
             var databaseContext = new DataClassesDataContext();
             var users = databaseContext.Users.Where(m => (m.First_Name.ToLower().Contains(keyword.ToLower()) || m.Last_Name.ToLower().Contains(keyword.ToLower()) || ((m.First_Name.ToLower() + " " + m.Last_Name.ToLower()).Contains(keyword.ToLower()))) && m.Role == "user").Select(m => m).ToList();
-            ViewBag.FriendList = databaseContext.Friends.Where(m => m.User_Id == Convert.ToInt32(userID) || m.Friend_Id == Convert.ToInt32(userID)).Select(m => m).ToList();
+            ViewBag.FriendList = databaseContext.Friends.Where(m => m.User_Id == ((User)Session["User"]).Id || m.Friend_Id == ((User)Session["User"]).Id).Select(m => m).ToList();
             return PartialView("_SearchedUsers", users);
         }
 
@@ -128,7 +128,7 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            var users = databaseContext.Friends.Where(m => m.User_Id == id || m.Friend_Id == id).Select(m => m).ToList();
+            var users = databaseContext.Friends.Where(m => m.User_Id == ((User)Session["User"]).Id || m.Friend_Id == ((User)Session["User"]).Id).Select(m => m).ToList();
             return PartialView("_ManageFriends", users);
         }
 
@@ -159,7 +159,7 @@ namespace SayIt.Controllers
                 //Get all files from Request object  
                 System.Web.HttpPostedFileBase file = Request.Files[i];
                 string fileName = System.IO.Path.GetFileName(file.FileName);
-                string path = System.IO.Path.Combine(Server.MapPath("~/Public_Files/"), fileName);
+                string path = System.IO.Path.Combine(Server.MapPath("~/Public_Files/"), Guid.NewGuid() + "_" + fileName);
 
                 string fileType;
                 string extension = System.IO.Path.GetExtension(fileName).ToLower();
@@ -198,7 +198,7 @@ namespace SayIt.Controllers
                 //Get all files from Request object  
                 System.Web.HttpPostedFileBase file = Request.Files[i];
                 string fileName = System.IO.Path.GetFileName(file.FileName);
-                string path = System.IO.Path.Combine(Server.MapPath("~/Private_Files/"), fileName);
+                string path = System.IO.Path.Combine(Server.MapPath("~/Private_Files/"), Guid.NewGuid() + "_" + fileName);
 
                 string fileType;
                 string extension = System.IO.Path.GetExtension(fileName).ToLower();

@@ -11,14 +11,18 @@ namespace SayIt.Hubs
 {
     public class ChatHub : Hub
     {
-        //Static
-        static DataClassesDataContext context = new DataClassesDataContext();
-        public static List<UserDetail> connectedUsers = new List<UserDetail>();
+        //A context per call (not thread-safe); static lists
+        DataClassesDataContext context = new DataClassesDataContext();
+        public static ConnectedUserList connectedUsers = new ConnectedUserList();
         public static List<MessageDetail> currentMessages = new List<MessageDetail>();
 
         //Others
         public void Connect(string userDbId, string userName)
         {
+            var sessionUser = (User)HttpContext.Current.Session["User"];
+            if (sessionUser == null || sessionUser.Id.ToString() != userDbId)
+                return;
+
             var userConnectionId = Context.ConnectionId;
             if (connectedUsers.Count(x => x.ConnectionId == userConnectionId) == 0)
             {

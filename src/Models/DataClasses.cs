@@ -6,7 +6,6 @@ using System.Data.Linq.Mapping;
 
 namespace SayIt.Models
 {
-    // LINQ to SQL data context of DataClasses.dbml, mapped by attributes.
     public class DataClassesDataContext : DataContext
     {
         private static MappingSource mappingSource = new AttributeMappingSource();
@@ -60,28 +59,28 @@ namespace SayIt.Models
         [Column(IsPrimaryKey = true, IsDbGenerated = true)]
         public int Id { get; set; }
 
-        [Column(UpdateCheck = UpdateCheck.Never)]
+        [Column]
         public string First_Name { get; set; }
 
-        [Column(UpdateCheck = UpdateCheck.Never)]
+        [Column]
         public string Last_Name { get; set; }
 
-        [Column(UpdateCheck = UpdateCheck.Never)]
+        [Column]
         public string Email { get; set; }
 
-        [Column(UpdateCheck = UpdateCheck.Never)]
+        [Column]
         public string Password { get; set; }
 
-        [Column(UpdateCheck = UpdateCheck.Never)]
+        [Column]
         public DateTime Date_Of_Birth { get; set; }
 
-        [Column(UpdateCheck = UpdateCheck.Never)]
+        [Column]
         public string Gender { get; set; }
 
-        [Column(UpdateCheck = UpdateCheck.Never)]
+        [Column]
         public string Role { get; set; }
 
-        [Column(UpdateCheck = UpdateCheck.Never)]
+        [Column]
         public DateTime? Seen { get; set; }
     }
 

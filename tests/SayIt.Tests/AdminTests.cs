@@ -1,21 +1,21 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
 
 namespace SayIt.Tests
 {
-    // Eve is user 5 (tests/seed.sql); the data is made through the Main page's actions and the hub.
+    // Eve is user 5 (tests/seed.sql).
     public class AdminTests
     {
-        // Lists a user's items, deletes the one showing the text by its link, and checks it is gone.
+        // Lists a user's items, deletes the one showing the text by its button, and checks it is gone.
         private static async Task DeleteListed(Browser admin, string list, string text)
         {
             var page = await admin.Get(list);
-            var link = Regex.Match(page, Regex.Escape(text) + "\\s*<a href=\"(/Admin/Delete\\w+/\\d+)\"");
-            Assert.True(link.Success, text + " is not listed with a delete link");
-            Assert.StartsWith("redirect:/Admin/Get", await admin.Get(link.Groups[1].Value));
+            var form = Regex.Match(page, Regex.Escape(text) + "\\s*<form action=\"(/Admin/Delete\\w+/\\d+)\"");
+            Assert.StartsWith("/Admin/Get", await admin.PostForm(list, form.Groups[1].Value, new Dictionary<string, string>()));
             Assert.DoesNotContain(text, await admin.Get(list));
         }
 
@@ -29,13 +29,16 @@ namespace SayIt.Tests
                 { "Id", "5" }, { "First_Name", "Evelyn" }, { "Last_Name", "Green" }, { "Password", "eve2" },
                 { "Gender", "Female" }, { "Role", "user" }, { "day", "21" }, { "month", "12" }, { "year", "1999" }
             };
-            Assert.Equal("/Admin", await admin.Post("/Admin/UpdateProfile", fields));
+            Assert.Null(await admin.Post("/Admin/UpdateProfile", fields));
+            Assert.Equal("/Admin", await admin.PostForm("/Admin/EditProfile/5", "/Admin/UpdateProfile", fields));
             var users = await admin.Get("/Admin");
             Assert.Contains("Your profile has been updated successfully!", users);
             Assert.Matches("Evelyn Green</td>\\s*<td>eve@example.com</td>\\s*<td>12/21/1999</td>", users);
+            Assert.DoesNotContain("eve2", await admin.Get("/Admin/EditProfile/5"));
             Assert.Equal("/Main", await new Browser().SignIn("eve@example.com", "eve2"));
 
-            Assert.Equal("redirect:/Admin", await admin.Get("/Admin/DeleteProfile/5"));
+            await Assert.ThrowsAsync<HttpRequestException>(() => admin.Get("/Admin/DeleteProfile/5"));
+            Assert.Equal("/Admin", await admin.PostForm("/Admin", "/Admin/DeleteProfile/5", new Dictionary<string, string>()));
             Assert.DoesNotContain("Evelyn", await admin.Get("/Admin"));
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
@@ -34,10 +35,14 @@ namespace SayIt.Tests
             using (var aliceChat = await Chat.Connect(1, "Alice Smith"))
             using (var bobChat = await Chat.Connect(2, "Bob Jones"))
             {
+                await Assert.ThrowsAnyAsync<Exception>(() => Chat.Connect(2, "Bob Jones", "carol"));
                 await aliceChat.Hub.Invoke("AddFriendRequest", "2");
                 bobChat.Expect("addFriendRequestUpdate(1)");
                 aliceChat.Expect("updateButton(2)");
                 Assert.Contains("Alice Smith (Pending)", await bob.Get("/Main/ManageFriends/2"));
+                var carol = await Browser.SignedIn("carol");
+                Assert.DoesNotContain("Alice", await carol.Get("/Main/ManageFriends/2"));
+                Assert.Contains("addFriendRequest('1')", await carol.Get("/Main/SearchUsers?userID=2&keyword=alice"));
 
                 await bobChat.Hub.Invoke("acceptFriendRequest", "1");
                 aliceChat.Expect("addFriendRequest(1)");
@@ -98,10 +103,11 @@ namespace SayIt.Tests
                 await aliceChat.Hub.Invoke("SendPrivateFile", "2", name, "file");
                 bobChat.Expect("sendPrivateFile(2,1," + name + ",file)");
             }
-            Assert.Contains(name, await bob.Get("/Main/GetFiles/1"));
             Assert.Contains(name, await bob.Get("/Main/SearchFiles?receiverID=1&keyword=REPORT-"));
             Assert.DoesNotContain(name, await bob.Get("/Main/SearchFiles?receiverID=1&keyword=nothing"));
-            Assert.Equal("the report", await bob.Get("/Private_Files/" + name));
+            await bob.Upload("UploadFiles", name, "the reply", "1");
+            var links = Regex.Matches(await bob.Get("/Main/GetFiles/1"), "<a href=\"(/Private_Files/[^\"]+)\">" + Regex.Escape(name));
+            Assert.Equal(new[] { "the report", "the reply" }, await Task.WhenAll(links.Select(link => bob.Get(link.Groups[1].Value))));
         }
 
         [Fact]
@@ -120,7 +126,11 @@ namespace SayIt.Tests
                 aliceChat.Expect("sendPublicFile(2," + name + ",image)");
             }
             Assert.Matches("Bob Jones \\(.*\\): " + message, await bob.Get("/Main/GetPublicMessages"));
-            Assert.Matches("<img src=\"/Public_Files/" + name, await bob.Get("/Main/GetPublicFiles"));
+            var page = "sum-" + Guid.NewGuid().ToString("N") + ".aspx";
+            await bob.Upload("UploadPublicFiles", page, "<%= 6 * 7 %>");
+            var files = await bob.Get("/Main/GetPublicFiles");
+            Assert.Matches("<img src=\"/Public_Files/[^\"]+_" + name, files);
+            Assert.Equal("<%= 6 * 7 %>", await bob.Get(Regex.Match(files, "/Public_Files/[^\"]+_" + page).Value));
         }
     }
 }

@@ -8,8 +8,8 @@ namespace SayIt.Tests
         [Fact]
         public async Task SignIn_SendsUserToMainAndAdminToAdmin_WrongPasswordShowsFailure()
         {
-            Assert.Equal("/Main", await new Browser().SignIn("alice@example.com", "alice1"));
-            Assert.Equal("/Admin", await new Browser().SignIn("admin@example.com", "admin1"));
+            Assert.Equal("/Main", await new Browser().SignIn("alice@example.com", "secret"));
+            Assert.Equal("/Admin", await new Browser().SignIn("admin@example.com", "secret"));
 
             var stranger = new Browser();
             Assert.Equal("/", await stranger.SignIn("alice@example.com", "wrong"));

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.AspNet.SignalR.Client;
 using Xunit;
@@ -15,12 +16,18 @@ namespace SayIt.Tests
     public class Browser
     {
         public static readonly string Url = Environment.GetEnvironmentVariable("SAYIT_URL") ?? "http://127.0.0.1:8080";
-        private readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(Url) };
+        public readonly CookieContainer Cookies = new CookieContainer();
+        private readonly HttpClient client;
+
+        public Browser()
+        {
+            client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = Cookies }) { BaseAddress = new Uri(Url) };
+        }
 
         public static async Task<Browser> SignedIn(string name)
         {
             var browser = new Browser();
-            await browser.SignIn(name + "@example.com", name + "1");
+            await browser.SignIn(name + "@example.com", "secret");
             return browser;
         }
 
@@ -50,7 +57,14 @@ namespace SayIt.Tests
 
         public async Task<string> Post(string path, Dictionary<string, string> fields)
         {
-            return (await client.PostAsync(path, new FormUrlEncodedContent(fields))).Headers.Location.OriginalString;
+            return (await client.PostAsync(path, new FormUrlEncodedContent(fields))).Headers.Location?.OriginalString;
+        }
+
+        // With the page's anti-forgery token.
+        public async Task<string> PostForm(string page, string path, Dictionary<string, string> fields)
+        {
+            fields["__RequestVerificationToken"] = Regex.Match(await Get(page), "Token\" type=\"hidden\" value=\"([^\"]+)").Groups[1].Value;
+            return await Post(path, fields);
         }
     }
 
@@ -68,9 +82,10 @@ namespace SayIt.Tests
                 Hub.Subscribe(method).Received += arguments => received.Add(method + "(" + string.Join(",", arguments) + ")");
         }
 
-        public static async Task<Chat> Connect(int userId, string userName)
+        public static async Task<Chat> Connect(int userId, string userName, string signedInAs = null)
         {
             var chat = new Chat();
+            chat.connection.CookieContainer = (await Browser.SignedIn(signedInAs ?? userName.Split(' ')[0].ToLower())).Cookies;
             await chat.connection.Start();
             await chat.Hub.Invoke("Connect", userId.ToString(), userName);
             chat.Expect("onConnected()");
@@ -79,15 +94,13 @@ namespace SayIt.Tests
 
         public void Expect(string call)
         {
-            var seen = new List<string>();
             string next;
             while (received.TryTake(out next, TimeSpan.FromSeconds(10)))
             {
                 if (next == call)
                     return;
-                seen.Add(next);
             }
-            Assert.Fail("No " + call + " among: " + string.Join(" ", seen));
+            Assert.Fail("No " + call);
         }
 
         public void Dispose()

@@ -50,6 +50,7 @@ namespace SayIt.Controllers
             return View(sessionUser);
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult UpdateProfile(User user)
         {
             if (Session["User"] == null)
@@ -69,7 +70,8 @@ namespace SayIt.Controllers
             var sessionUser = databaseContext.Users.First(u => u.Id == user.Id);
             sessionUser.First_Name = user.First_Name;
             sessionUser.Last_Name = user.Last_Name;
-            sessionUser.Password = user.Password;
+            if (user.Password != null)
+                sessionUser.Password = System.Web.Helpers.Crypto.HashPassword(user.Password);
             sessionUser.Date_Of_Birth = user.Date_Of_Birth;
             sessionUser.Gender = user.Gender;
             sessionUser.Role = user.Role;
@@ -80,6 +82,7 @@ namespace SayIt.Controllers
             return RedirectToAction("Index", "Admin");
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult DeleteProfile(int id)
         {
             if (Session["User"] == null)
@@ -157,6 +160,7 @@ namespace SayIt.Controllers
             return View("PublicMessages", messages);
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult DeletePrivateMessage(int id)
         {
 
@@ -181,6 +185,7 @@ namespace SayIt.Controllers
 
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult DeletePublicMessage(int id)
         {
             if (Session["User"] == null)
@@ -258,6 +263,7 @@ namespace SayIt.Controllers
             return View("PublicFiles", files);
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult DeletePrivateFile(int id)
         {
 
@@ -282,6 +288,7 @@ namespace SayIt.Controllers
 
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult DeletePublicFile(int id)
         {
             if (Session["User"] == null)
