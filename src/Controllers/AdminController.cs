@@ -25,7 +25,7 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            ViewBag.AllUsers = databaseContext.Users.ToList<User>();
+            ViewBag.AllUsers = databaseContext.Users.ToList();
             return View();
         }
 
@@ -46,8 +46,8 @@ namespace SayIt.Controllers
 
             var databaseContext = new DataClassesDataContext();
             
-            var sessionUser = databaseContext.Users.First(u => u.Id == id);
-            return View(sessionUser);
+            var profile = databaseContext.Users.First(u => u.Id == id);
+            return View(profile);
         }
 
         [HttpPost, ValidateAntiForgeryToken]
@@ -66,15 +66,15 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            user.Date_Of_Birth = new System.DateTime(Convert.ToInt32(Request["year"]), Convert.ToInt32(Request["month"]), Convert.ToInt32(Request["day"]));
-            var sessionUser = databaseContext.Users.First(u => u.Id == user.Id);
-            sessionUser.First_Name = user.First_Name;
-            sessionUser.Last_Name = user.Last_Name;
+            user.Date_Of_Birth = new DateTime(Convert.ToInt32(Request["year"]), Convert.ToInt32(Request["month"]), Convert.ToInt32(Request["day"]));
+            var profile = databaseContext.Users.First(u => u.Id == user.Id);
+            profile.First_Name = user.First_Name;
+            profile.Last_Name = user.Last_Name;
             if (user.Password != null)
-                sessionUser.Password = System.Web.Helpers.Crypto.HashPassword(user.Password);
-            sessionUser.Date_Of_Birth = user.Date_Of_Birth;
-            sessionUser.Gender = user.Gender;
-            sessionUser.Role = user.Role;
+                profile.Password = System.Web.Helpers.Crypto.HashPassword(user.Password);
+            profile.Date_Of_Birth = user.Date_Of_Birth;
+            profile.Gender = user.Gender;
+            profile.Role = user.Role;
             databaseContext.SubmitChanges();
 
             TempData["Message"] = "Your profile has been updated successfully!";
@@ -98,8 +98,8 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            var sessionUser = databaseContext.Users.First(u => u.Id == id);
-            databaseContext.Users.DeleteOnSubmit(sessionUser);
+            var profile = databaseContext.Users.First(u => u.Id == id);
+            databaseContext.Users.DeleteOnSubmit(profile);
             databaseContext.SubmitChanges();
             
             return RedirectToAction("Index", "Admin");
@@ -125,11 +125,11 @@ namespace SayIt.Controllers
 
             if (id != null)
             {
-                Session["userMessages"] = id;
+                Session["listedUserId"] = id;
             }
 
             var databaseContext = new DataClassesDataContext();
-            var messages = databaseContext.Messages.Where(m => m.Sender_Id == (int)Session["userMessages"] || m.Receiver_Id == (int)Session["userMessages"]).Select(m => m).ToList();
+            var messages = databaseContext.Messages.Where(m => m.Sender_Id == (int)Session["listedUserId"] || m.Receiver_Id == (int)Session["listedUserId"]).Select(m => m).ToList();
 
             return View("PrivateMessages", messages);
         }
@@ -150,12 +150,12 @@ namespace SayIt.Controllers
 
             if (id != null)
             {
-                Session["userMessages"] = id;
+                Session["listedUserId"] = id;
             }
 
 
             var databaseContext = new DataClassesDataContext();
-            var messages = databaseContext.PublicMessages.Where(m => m.User_Id == (int)Session["userMessages"]).Select(m => m).ToList();
+            var messages = databaseContext.PublicMessages.Where(m => m.User_Id == (int)Session["listedUserId"]).Select(m => m).ToList();
 
             return View("PublicMessages", messages);
         }
@@ -181,7 +181,7 @@ namespace SayIt.Controllers
             databaseContext.Messages.DeleteOnSubmit(message);
             databaseContext.SubmitChanges();
 
-            return RedirectToAction("GetPrivateMessages", (int)Session["userMessages"]);
+            return RedirectToAction("GetPrivateMessages", Session["listedUserId"]);
 
         }
 
@@ -205,7 +205,7 @@ namespace SayIt.Controllers
             databaseContext.PublicMessages.DeleteOnSubmit(message);
             databaseContext.SubmitChanges();
 
-            return RedirectToAction("GetPublicMessages", (int)Session["userMessages"]);
+            return RedirectToAction("GetPublicMessages", Session["listedUserId"]);
 
         }
 
@@ -228,11 +228,11 @@ namespace SayIt.Controllers
 
             if (id != null)
             {
-                Session["userMessages"] = id;
+                Session["listedUserId"] = id;
             }
 
             var databaseContext = new DataClassesDataContext();
-            var files = databaseContext.Files.Where(m => m.Sender_Id == (int)Session["userMessages"] || m.Receiver_id == (int)Session["userMessages"]).Select(m => m).ToList();
+            var files = databaseContext.Files.Where(m => m.Sender_Id == (int)Session["listedUserId"] || m.Receiver_id == (int)Session["listedUserId"]).Select(m => m).ToList();
 
             return View("PrivateFiles", files);
         }
@@ -253,12 +253,12 @@ namespace SayIt.Controllers
 
             if (id != null)
             {
-                Session["userMessages"] = id;
+                Session["listedUserId"] = id;
             }
 
 
             var databaseContext = new DataClassesDataContext();
-            var files = databaseContext.PublicFiles.Where(m => m.User_Id == (int)Session["userMessages"]).Select(m => m).ToList();
+            var files = databaseContext.PublicFiles.Where(m => m.User_Id == (int)Session["listedUserId"]).Select(m => m).ToList();
 
             return View("PublicFiles", files);
         }
@@ -280,11 +280,11 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            var message = databaseContext.Files.First(m => m.Id == id);
-            databaseContext.Files.DeleteOnSubmit(message);
+            var file = databaseContext.Files.First(m => m.Id == id);
+            databaseContext.Files.DeleteOnSubmit(file);
             databaseContext.SubmitChanges();
 
-            return RedirectToAction("GetPrivateFiles", (int)Session["userMessages"]);
+            return RedirectToAction("GetPrivateFiles", Session["listedUserId"]);
 
         }
 
@@ -304,11 +304,11 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            var message = databaseContext.PublicFiles.First(m => m.Id == id);
-            databaseContext.PublicFiles.DeleteOnSubmit(message);
+            var file = databaseContext.PublicFiles.First(m => m.Id == id);
+            databaseContext.PublicFiles.DeleteOnSubmit(file);
             databaseContext.SubmitChanges();
 
-            return RedirectToAction("GetPublicFiles", (int)Session["userMessages"]);
+            return RedirectToAction("GetPublicFiles", Session["listedUserId"]);
 
         }
 
