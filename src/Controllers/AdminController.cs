@@ -129,7 +129,7 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            var messages = databaseContext.Messages.Where(m => m.Sender_Id == (int)Session["listedUserId"] || m.Receiver_Id == (int)Session["listedUserId"]).Select(m => m).ToList();
+            var messages = databaseContext.Messages.Where(m => m.Sender_Id == (int)Session["listedUserId"] || m.Receiver_Id == (int)Session["listedUserId"]).ToList();
 
             return View("PrivateMessages", messages);
         }
@@ -155,7 +155,7 @@ namespace SayIt.Controllers
 
 
             var databaseContext = new DataClassesDataContext();
-            var messages = databaseContext.PublicMessages.Where(m => m.User_Id == (int)Session["listedUserId"]).Select(m => m).ToList();
+            var messages = databaseContext.PublicMessages.Where(m => m.User_Id == (int)Session["listedUserId"]).ToList();
 
             return View("PublicMessages", messages);
         }
@@ -232,7 +232,7 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            var files = databaseContext.Files.Where(m => m.Sender_Id == (int)Session["listedUserId"] || m.Receiver_id == (int)Session["listedUserId"]).Select(m => m).ToList();
+            var files = databaseContext.Files.Where(m => m.Sender_Id == (int)Session["listedUserId"] || m.Receiver_id == (int)Session["listedUserId"]).ToList();
 
             return View("PrivateFiles", files);
         }
@@ -258,7 +258,7 @@ namespace SayIt.Controllers
 
 
             var databaseContext = new DataClassesDataContext();
-            var files = databaseContext.PublicFiles.Where(m => m.User_Id == (int)Session["listedUserId"]).Select(m => m).ToList();
+            var files = databaseContext.PublicFiles.Where(m => m.User_Id == (int)Session["listedUserId"]).ToList();
 
             return View("PublicFiles", files);
         }

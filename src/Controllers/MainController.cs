@@ -29,8 +29,8 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            var users = databaseContext.Users.Where(m => (m.First_Name.ToLower().Contains(keyword.ToLower()) || m.Last_Name.ToLower().Contains(keyword.ToLower()) || ((m.First_Name.ToLower() + " " + m.Last_Name.ToLower()).Contains(keyword.ToLower()))) && m.Role == "user").Select(m => m).ToList();
-            ViewBag.FriendList = databaseContext.Friends.Where(m => m.User_Id == ((User)Session["User"]).Id || m.Friend_Id == ((User)Session["User"]).Id).Select(m => m).ToList();
+            var users = databaseContext.Users.Where(m => (m.First_Name.ToLower().Contains(keyword.ToLower()) || m.Last_Name.ToLower().Contains(keyword.ToLower()) || ((m.First_Name.ToLower() + " " + m.Last_Name.ToLower()).Contains(keyword.ToLower()))) && m.Role == "user").ToList();
+            ViewBag.FriendList = databaseContext.Friends.Where(m => m.User_Id == ((User)Session["User"]).Id || m.Friend_Id == ((User)Session["User"]).Id).ToList();
             return PartialView("_SearchedUsers", users);
         }
 
@@ -43,10 +43,10 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            var users = databaseContext.Friends.Where(m => ((m.User_Id == ((User)Session["User"]).Id && (m.User1.First_Name.ToLower().Contains(keyword.ToLower()) || m.User1.Last_Name.ToLower().Contains(keyword.ToLower()) || ((m.User1.First_Name.ToLower() + " " + m.User1.Last_Name.ToLower()).Contains(keyword.ToLower())))) 
+            var friends = databaseContext.Friends.Where(m => ((m.User_Id == ((User)Session["User"]).Id && (m.User1.First_Name.ToLower().Contains(keyword.ToLower()) || m.User1.Last_Name.ToLower().Contains(keyword.ToLower()) || ((m.User1.First_Name.ToLower() + " " + m.User1.Last_Name.ToLower()).Contains(keyword.ToLower())))) 
                                                                  || (m.Friend_Id == ((User)Session["User"]).Id && (m.User.First_Name.ToLower().Contains(keyword.ToLower()) || m.User.Last_Name.ToLower().Contains(keyword.ToLower()) || ((m.User.First_Name.ToLower() + " " + m.User.Last_Name.ToLower()).Contains(keyword.ToLower()))))) && m.Status == "Friends")
-                                                                .Select(m => m).ToList();
-            return PartialView("_SearchFriends", users);
+                                                                .ToList();
+            return PartialView("_SearchFriends", friends);
         }
 
         public ActionResult SearchFiles(string keyword, string receiverID)
@@ -58,7 +58,7 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            var files = databaseContext.Files.Where(m => ((m.Sender_Id == ((User)Session["User"]).Id && m.Receiver_id == Convert.ToInt32(receiverID)) || (m.Sender_Id == Convert.ToInt32(receiverID) && m.Receiver_id == ((User)Session["User"]).Id)) && ((m.File_Name.ToLower().Contains(keyword.ToLower())))).Select(m => m).ToList();
+            var files = databaseContext.Files.Where(m => ((m.Sender_Id == ((User)Session["User"]).Id && m.Receiver_id == Convert.ToInt32(receiverID)) || (m.Sender_Id == Convert.ToInt32(receiverID) && m.Receiver_id == ((User)Session["User"]).Id)) && ((m.File_Name.ToLower().Contains(keyword.ToLower())))).ToList();
             return PartialView("_SearchedFiles", files);
         }
 
@@ -72,7 +72,7 @@ namespace SayIt.Controllers
 
             Session["receiver_id"] = id;
             var databaseContext = new DataClassesDataContext();
-            var messages = databaseContext.Messages.Where(m => (m.Sender_Id == ((User)Session["user"]).Id && m.Receiver_Id == id) || m.Sender_Id == id && m.Receiver_Id == ((User)Session["user"]).Id).Select(m => m).ToList();
+            var messages = databaseContext.Messages.Where(m => (m.Sender_Id == ((User)Session["User"]).Id && m.Receiver_Id == id) || m.Sender_Id == id && m.Receiver_Id == ((User)Session["User"]).Id).ToList();
             var receiver = databaseContext.Users.First(m => m.Id == id);
             ViewBag.ReceiverName = receiver.First_Name + " " + receiver.Last_Name;
             return PartialView("_GetMessages", messages);
@@ -89,7 +89,7 @@ namespace SayIt.Controllers
             Session["receiver_id"] = id;
 
             var databaseContext = new DataClassesDataContext();
-            var files = databaseContext.Files.Where(m => (m.Sender_Id == ((User)Session["user"]).Id && m.Receiver_id == id) || m.Sender_Id == id && m.Receiver_id == ((User)Session["user"]).Id).Select(m => m).ToList();
+            var files = databaseContext.Files.Where(m => (m.Sender_Id == ((User)Session["User"]).Id && m.Receiver_id == id) || m.Sender_Id == id && m.Receiver_id == ((User)Session["User"]).Id).ToList();
             return PartialView("_GetFiles", files);
         }
 
@@ -102,7 +102,7 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            var messages = databaseContext.PublicMessages.Select(m => m).ToList();
+            var messages = databaseContext.PublicMessages.ToList();
             return PartialView("_GetPublicMessages", messages);
         }
 
@@ -115,7 +115,7 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            var files = databaseContext.PublicFiles.Select(m => m).ToList();
+            var files = databaseContext.PublicFiles.ToList();
             return PartialView("_GetPublicFiles", files);
         }
 
@@ -128,8 +128,8 @@ namespace SayIt.Controllers
             }
 
             var databaseContext = new DataClassesDataContext();
-            var users = databaseContext.Friends.Where(m => m.User_Id == ((User)Session["User"]).Id || m.Friend_Id == ((User)Session["User"]).Id).Select(m => m).ToList();
-            return PartialView("_ManageFriends", users);
+            var friends = databaseContext.Friends.Where(m => m.User_Id == ((User)Session["User"]).Id || m.Friend_Id == ((User)Session["User"]).Id).ToList();
+            return PartialView("_ManageFriends", friends);
         }
 
         [HttpPost]
