@@ -5,7 +5,6 @@ using System.Web;
 using System.Threading.Tasks;
 using Microsoft.AspNet.SignalR;
 using SayIt.Models;
-using SayIt.Controllers;
 
 namespace SayIt.Hubs
 {
@@ -16,7 +15,6 @@ namespace SayIt.Hubs
         public static ConnectedUserList connectedUsers = new ConnectedUserList();
         public static List<MessageDetail> currentMessages = new List<MessageDetail>();
 
-        //Others
         public void Connect(string userDbId, string userName)
         {
             var sessionUser = (User)HttpContext.Current.Session["User"];
@@ -69,7 +67,7 @@ namespace SayIt.Hubs
             Clients.Caller.updateButton(toUserDBId);
         }
 
-        public void acceptFriendRequest(string toUserDBId)
+        public void AcceptFriendRequest(string toUserDBId)
         {
             var to_user = connectedUsers.LastOrDefault(x => x.UserId == toUserDBId);
             var from_user = connectedUsers.LastOrDefault(x => x.ConnectionId == Context.ConnectionId);
@@ -122,10 +120,8 @@ namespace SayIt.Hubs
 
         public void SendPrivateMessage(string toUserDbId, string message)
         {
-            var fromUserConnectionId = Context.ConnectionId;
-
             var toUser = connectedUsers.LastOrDefault(x => x.UserId == toUserDbId);
-            var fromUser = connectedUsers.LastOrDefault(x => x.ConnectionId == fromUserConnectionId);
+            var fromUser = connectedUsers.LastOrDefault(x => x.ConnectionId == Context.ConnectionId);
 
             Message mess;
 
@@ -165,10 +161,8 @@ namespace SayIt.Hubs
 
         public void SendPrivateFile(string toUserDbId, string fileName, string fileType)
         {
-            var fromUserConnectionId = Context.ConnectionId;
-
             var toUser = connectedUsers.LastOrDefault(x => x.UserId == toUserDbId);
-            var fromUser = connectedUsers.LastOrDefault(x => x.ConnectionId == fromUserConnectionId);
+            var fromUser = connectedUsers.LastOrDefault(x => x.ConnectionId == Context.ConnectionId);
 
             if (toUser != null)
             {
@@ -184,15 +178,13 @@ namespace SayIt.Hubs
 
         public void SendPublicFile(string fileName, string fileType)
         {
-            var fromUserConnectionId = Context.ConnectionId;
-            var fromUser = connectedUsers.LastOrDefault(x => x.ConnectionId == fromUserConnectionId);
+            var fromUser = connectedUsers.LastOrDefault(x => x.ConnectionId == Context.ConnectionId);
             Clients.All.sendPublicFile(fromUser.UserId, fileName, fileType);
         }
 
         public void SendPublicMessage(string message)
         {
-            var fromUserConnectionId = Context.ConnectionId;
-            var fromUser = connectedUsers.LastOrDefault(x => x.ConnectionId == fromUserConnectionId);
+            var fromUser = connectedUsers.LastOrDefault(x => x.ConnectionId == Context.ConnectionId);
 
             var pubmes = new PublicMessage
             {
